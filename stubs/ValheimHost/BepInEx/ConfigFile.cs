@@ -42,7 +42,7 @@ namespace BepInEx.Configuration
         public string ConfigFilePath { get; }
 
         /// Raised after any bound entry's value changes.
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
+        public event EventHandler SettingChanged;
 
         /// The bound entry, or null.
         public ConfigEntryBase this[string section, string key] => _entries.TryGetValue((section, key), out ConfigEntryBase entry) ? entry : null;
@@ -90,19 +90,9 @@ namespace BepInEx.Configuration
 
         internal void OnSettingChanged(ConfigEntryBase entry)
         {
-            SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
+            SettingChanged?.Invoke(entry, EventArgs.Empty);
             Save();
         }
-    }
-
-    public sealed class SettingChangedEventArgs : EventArgs
-    {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting)
-        {
-            ChangedSetting = changedSetting;
-        }
-
-        public ConfigEntryBase ChangedSetting { get; }
     }
 
     public abstract class ConfigEntryBase
@@ -186,14 +176,11 @@ namespace BepInEx.Configuration
         {
             Description = description;
             AcceptableValues = acceptableValues;
-            Tags = tags;
         }
 
         public string Description { get; }
 
         public AcceptableValueBase AcceptableValues { get; }
-
-        public object[] Tags { get; }
     }
 
     public abstract class AcceptableValueBase

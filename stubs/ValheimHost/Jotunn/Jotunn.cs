@@ -25,17 +25,12 @@ namespace Jotunn.Utils
 {
     public enum CompatibilityLevel
     {
-        NotEnforced,
-        VersionCheckOnly,
         EveryoneMustHaveMod,
     }
 
     public enum VersionStrictness
     {
-        None,
-        Major,
         Minor,
-        Patch,
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -43,13 +38,7 @@ namespace Jotunn.Utils
     {
         public NetworkCompatibilityAttribute(CompatibilityLevel enforce, VersionStrictness strictness)
         {
-            EnforceModOnClients = enforce;
-            EnforceSameVersion = strictness;
         }
-
-        public CompatibilityLevel EnforceModOnClients { get; }
-
-        public VersionStrictness EnforceSameVersion { get; }
     }
 }
 

@@ -30,8 +30,6 @@ public class Player : Humanoid
 
     private void Awake() => s_players.Add(this);
 
-    private void OnDestroy() => s_players.Remove(this);
-
     public Heightmap.Biome GetCurrentBiome() => m_zone ? m_zone.GetComponent<Heightmap>().m_biome : Heightmap.Biome.None;
 
     /// Applies the item's consume effect: a copy is set up on the player, or the running one of
