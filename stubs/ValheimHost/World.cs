@@ -120,8 +120,14 @@ namespace ValheimHost
                 float dt = Math.Min(1f, left);
                 Time.time += dt;
                 ZNet.instance.m_time = ZNet.instance.m_time.AddSeconds(dt);
-                Player.s_players.ToList().ForEach(player => player.UpdateStatusEffects(dt));
-                Zones.Values.ToList().ForEach(zone => zone.UpdateSpawning());
+                foreach (Player player in Player.s_players)
+                {
+                    player.UpdateStatusEffects(dt);
+                }
+                foreach (SpawnSystem zone in Zones.Values)
+                {
+                    zone.UpdateSpawning();
+                }
             }
         }
 

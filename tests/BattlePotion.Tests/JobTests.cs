@@ -69,7 +69,7 @@ namespace BattlePotion.Tests
             Set("1 - Item", "MinStationLevel", "2");
             string changed = "Mead Base: Battle Potion: 5 Wood, 2 Resin; forge, level 2; icon 48x48";
             Assert.Equal(changed, World.Recipes().First());
-            foreach ((string key, string value, string warning) in new[]
+            foreach ((string key, string value, string logged) in new[]
             {
                 ("Recipe", "Wood:5,Nope:1", "Recipe item 'Nope' not found"),
                 ("Recipe", "Wood:x", "Recipe 'Wood:x' has no valid entries"),
@@ -79,7 +79,7 @@ namespace BattlePotion.Tests
             {
                 _ = Output;
                 Set("1 - Item", key, value);
-                Assert.Contains(warning, Output);
+                Assert.Contains(logged, Output);
                 Assert.Equal(changed, World.Recipes().First());
             }
             Set("1 - Item", "CraftingStation", " ");
