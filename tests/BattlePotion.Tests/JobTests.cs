@@ -39,7 +39,8 @@ namespace BattlePotion.Tests
         [Fact]
         public void Items_ArePotionAndMeadBase_WithRecipeIconsEnglishNamesAndTheVanillaYield()
         {
-            Load();
+            // A consume effect on the cloned base must not reach the Mead Base.
+            Load(before: world => ZNetScene.instance.GetPrefab("MeadBaseFrostResist").GetComponent<ItemDrop>().m_itemData.m_shared.m_consumeStatusEffect = UnityEngine.ScriptableObject.CreateInstance<StatusEffect>());
             ItemDrop.ItemData.SharedData potion = ObjectDB.instance.GetItemPrefab("BattleMead").GetComponent<ItemDrop>().m_itemData.m_shared;
             SE_BattleFury effect = Assert.IsType<SE_BattleFury>(potion.m_consumeStatusEffect);
             Assert.Contains(effect, ObjectDB.instance.m_StatusEffects);
@@ -63,9 +64,10 @@ namespace BattlePotion.Tests
         [Fact]
         public void Recipe_ChangesAllOrNothing()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
+            File.WriteAllText(ConfigFile, "[1 - Item]\nRecipe = Wood:5,Resin:2\nCraftingStation = forge\n");
             Load();
-            Set("1 - Item", "Recipe", "Wood:5,Resin:2");
-            Set("1 - Item", "CraftingStation", "forge");
+            Assert.Equal("Mead Base: Battle Potion: 5 Wood, 2 Resin; forge, level 1; icon 48x48", World.Recipes().First());
             Set("1 - Item", "MinStationLevel", "2");
             string changed = "Mead Base: Battle Potion: 5 Wood, 2 Resin; forge, level 2; icon 48x48";
             Assert.Equal(changed, World.Recipes().First());
