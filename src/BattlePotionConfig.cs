@@ -101,7 +101,7 @@ namespace BattlePotion
         /// spawner's biomes and the zone's biomes.
         public static Logic.BiomeMultipliers ForSpawner(Heightmap.Biome spawnerBiomes, Heightmap.Biome zoneBiomes)
         {
-            Logic.BiomeMultipliers sum = Logic.BiomeMultipliers.None;
+            Logic.BiomeMultipliers highest = Logic.BiomeMultipliers.None;
             // Both masks must share a biome for it to count. Meadows and BlackForest both matching
             // gives frequency 3 over 2.5. With no overlap, the result stays None.
             foreach (KeyValuePair<Heightmap.Biome, BiomeEntries> configured in Biomes)
@@ -109,11 +109,11 @@ namespace BattlePotion
                 // Heightmap.Biome is a flags mask, so this is a bit test, not an equality check.
                 if ((spawnerBiomes & configured.Key) != 0 && (zoneBiomes & configured.Key) != 0)
                 {
-                    sum = Logic.BiomeMultipliers.Max(sum, configured.Value.Value);
+                    highest = Logic.BiomeMultipliers.Max(highest, configured.Value.Value);
                 }
             }
 
-            return sum;
+            return highest;
         }
 
         /// <summary>
