@@ -119,9 +119,9 @@ namespace BattlePotion
 
             foreach (SpawnSystem.SpawnData data in source)
             {
-                BiomeMultipliers zone = BattlePotionConfig.ForSpawner(data.m_biome, zoneBiomes);
-                BiomeMultipliers m = SpawnScaling.Combine(zone, buffed, stackBonus);
-                if (m.IsNeutral)
+                BiomeMultipliers biome = BattlePotionConfig.ForSpawner(data.m_biome, zoneBiomes);
+                BiomeMultipliers multipliers = SpawnScaling.Combine(biome, buffed, stackBonus);
+                if (multipliers.IsNeutral)
                 {
                     // Unchanged spawners keep the original instance; only boosted ones get a
                     // clone, so vanilla data is never mutated.
@@ -130,11 +130,11 @@ namespace BattlePotion
                 }
 
                 SpawnSystem.SpawnData copy = data.Clone();
-                copy.m_spawnInterval = SpawnScaling.Interval(data.m_spawnInterval, m.Frequency);
-                copy.m_spawnChance = SpawnScaling.Chance(data.m_spawnChance, m.Chance);
+                copy.m_spawnInterval = SpawnScaling.Interval(data.m_spawnInterval, multipliers.Frequency);
+                copy.m_spawnChance = SpawnScaling.Chance(data.m_spawnChance, multipliers.Chance);
                 copy.m_groupSizeMax = SpawnScaling.GroupSizeMax(data.m_groupSizeMax, groupBonus);
-                copy.m_maxSpawned = SpawnScaling.MaxSpawned(data.m_maxSpawned, m.Cap, absoluteMax);
-                copy.m_overrideLevelupChance = SpawnScaling.LevelUpChance(data.m_overrideLevelupChance, m.Level, levelCap);
+                copy.m_maxSpawned = SpawnScaling.MaxSpawned(data.m_maxSpawned, multipliers.Cap, absoluteMax);
+                copy.m_overrideLevelupChance = SpawnScaling.LevelUpChance(data.m_overrideLevelupChance, multipliers.Level, levelCap);
                 copy.m_maxLevel = SpawnScaling.MaxLevel(data.m_maxLevel, maxLevelBonus);
                 result.Add(copy);
                 changed++;
