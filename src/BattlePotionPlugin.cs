@@ -107,7 +107,7 @@ namespace BattlePotion
                     CraftingStation = (string)BattlePotionConfig.CraftingStation.DefaultValue,
                     MinStationLevel = (int)BattlePotionConfig.MinStationLevel.DefaultValue,
                     Requirements = BattlePotionConfig.ParseRecipe((string)BattlePotionConfig.Recipe.DefaultValue)
-                        .Select(recipe => new RequirementConfig(recipe.item, recipe.amount)).ToArray(),
+                        .Select(entry => new RequirementConfig(entry.item, entry.amount)).ToArray(),
                 });
                 ItemDrop.ItemData.SharedData sharedSource = source.ItemDrop.m_itemData.m_shared;
                 SetIcon(sharedSource, "MeadBaseBattlePotion.png");
